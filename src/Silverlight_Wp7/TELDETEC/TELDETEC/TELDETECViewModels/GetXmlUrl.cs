@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace TELDETEC
+{
+    public class GetXmlUrl
+    {
+        public string lashouurl(String cn) //拉手地址
+        {
+            String url = "http://open.client.lashou.com/api/detail/city/" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/lashoucities.xml", "city", "id", "name") + "/p/1/r/30";
+            return url;
+
+        }
+
+        public string tuanbao(String cn)
+        {
+            String url = "http://p5.groupon.cn/xml/city/cityproduct/?cityid=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/tuanbaocitylist.xml", "city", "cityid", "cityname");
+            return url;
+        }
+
+        public string ftuan(String cn)
+        {
+            String url = "http://newapi.ftuan.com/api/v2.aspx?city=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/ftuanCity.xml", "city", "enname", "cnname"); ;
+            return url;
+        }
+        public string meituan(String cn)
+        {
+            String url = "http://www.meituan.com/api/v2/"+XmlUrlProperty(cn,"/TELDETEC;component/xmls/meituandivisions.xml","division","id","name")+"/deals";
+            return url;
+        }
+        
+        public string wowotuan(String cn)
+        {
+
+            String url = "http://www.55tuan.com/openAPI.do?city="+ XmlUrlProperty(cn, "/TELDETEC;component/xmls/wowotuancity.xml", "division", "id", "name");
+            return url;
+        }
+        public string towforquan(String cn)
+        {
+            try
+            {
+                String url = XmlUrlProperty(cn, "/TELDETEC;component/xmls/24quancitylist.xml", "url", "city_deals_url", "city_name");
+                return url;
+            }
+            catch (Exception)
+            {
+                return "http://api.24quan.com/cms/like24quan.php?city_id=1";
+
+            }
+
+        }
+        public class cityid
+        {
+            public string cityxmlurlproperty { get; set; }
+        }
+
+        public string XmlUrlProperty(String cityname,String cityxmlfilepath,String pointname, String elementname,String elementkonwed)
+        {
+
+            string xmlurlp = "null";
+            XElement xmlcityidurl = XElement.Load(cityxmlfilepath);
+
+            IEnumerable<cityid> SelectId = from idtemp in xmlcityidurl.Descendants(pointname)
+                                           where idtemp.Element(elementkonwed).Value == cityname
+                                           select new cityid
+                                           {
+                                               cityxmlurlproperty = idtemp.Element(elementname).Value
+                                           };
+            foreach (cityid id in SelectId)
+            {
+                xmlurlp = id.cityxmlurlproperty;
+
+            };
+            return xmlurlp;
+
+        }
+
+
+    }
+}
