@@ -84,6 +84,10 @@ namespace TELDETEC
         private void Application_Activated(object sender, ActivatedEventArgs e)
         {
             // Ensure that application state is restored appropriately
+            if (CityName == null)
+            {
+                CityName = mysave.getSavedCityName();
+            }
             if (!ViewModel.IsDataLoaded)
             {
                 ViewModel.LoadData();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using System.Windows;
 namespace TELDETEC
 {
     //用Linq to XML来遍历XML文件
@@ -11,7 +12,7 @@ namespace TELDETEC
         {
             List<ProvincePage.Province> listname = new List<ProvincePage.Province>();
 
-            XElement xmlprovince = XElement.Load(uristr);
+            XElement xmlprovince = XElement.Load(Application.GetResourceStream(new Uri(uristr, UriKind.Relative)).Stream);
 
             IEnumerable<ProvincePage.Province> list = from nametemp in xmlprovince.Descendants(pointstr)
                                               select new ProvincePage.Province

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using System.Windows;
 
 namespace TELDETEC
 {
@@ -60,7 +61,7 @@ namespace TELDETEC
         {
 
             string xmlurlp = "null";
-            XElement xmlcityidurl = XElement.Load(cityxmlfilepath);
+            XElement xmlcityidurl = XElement.Load(Application.GetResourceStream(new Uri(cityxmlfilepath, UriKind.Relative)).Stream);
 
             IEnumerable<cityid> SelectId = from idtemp in xmlcityidurl.Descendants(pointname)
                                            where idtemp.Element(elementkonwed).Value == cityname
