@@ -53,7 +53,7 @@ public class Phone : SynchronizationContext
     {
         string[] w = command.Split(' ');
         PhoneApplicationPage page = (PhoneApplicationPage)frame.Content;
-        object target = w[0] == "tap" ? Tree(page.Content).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == w[1]) : null;
+        object target = w[0] == "tap" && w.Length > 1 ? Tree(page.Content).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == w[1]) : null;
         int n = w.Length > 1 && int.TryParse(w[^1], out int i) ? i : -1;
         Action action = (w[0], target) switch
         {
