@@ -13,15 +13,9 @@ using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public class NavigationContext
     {
@@ -61,7 +55,7 @@ namespace Microsoft.Phone.Controls
         public bool Navigate(Uri source)
         {
             PhoneApplicationPage page = Create(source);
-            if (page == null) NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source });
+            if (page == null) NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
             else
             {
                 if (Content != null) BackStack.Push(Content);
@@ -96,7 +90,7 @@ namespace Microsoft.Phone.Controls
         void Show(PhoneApplicationPage page)
         {
             Content = page;
-            Navigated?.Invoke(this, new NavigationEventArgs { Uri = page.Uri });
+            Navigated?.Invoke(this, new NavigationEventArgs());
             page.OnLoaded();
         }
     }
