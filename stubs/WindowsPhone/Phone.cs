@@ -27,6 +27,7 @@ namespace System.Windows.Navigation
         readonly PhoneApplicationFrame frame;
         internal NavigationService(PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) => frame.Navigate(source);
+        public void GoBack() => frame.GoBack();
     }
 }
 

@@ -87,6 +87,10 @@ public class JobTests
         dynamic viewModel = phone.App.GetType().GetProperty("ViewModel").GetValue(null);
         Assert.True(viewModel.IsDataLoaded);
         Assert.Contains("北京\n[切换城市] CityButton\nSiteListBox:\n  0. 拉手\n", phone.Do("back"));
+        phone.Do("tap SiteListBox 5");
+        phone.Do("tap TuanListBox 0");
+        phone.Do("deactivate");
+        Assert.StartsWith("== Views/TuanListPage.xaml ==", phone.Do("activate"));
     }
 
     [Fact]
@@ -133,6 +137,8 @@ public class JobTests
         Assert.StartsWith("[browser] http://www.meituan.com/deal/1\n", phone.Do("appbar 2"));
         Assert.StartsWith("[browser] http://www.meituan.com/\n", phone.Do("tap hyperlinkButton"));
         Assert.Contains("(image image: 68 bytes)", phone.Do("tap image"));
+        Assert.Contains("appbar 0: 取消收藏\n", phone.Do("appbar 0"));
+        Assert.Contains("appbar 0: 收藏\n", phone.Do("appbar 0"));
         phone.Do("appbar 0");
         phone.Do("back");
         Assert.Contains("  0. 美团北京：麻辣小龙虾 | 88\n  1. 美团北京：麻辣小龙虾 | 88\n  2. 美团北京：电影票两张 | 39\nappbar", phone.Do("appbar 0"));
@@ -143,12 +149,17 @@ public class JobTests
     }
 
     [Fact]
-    public void APictureThatCannotBeHadGivesTheMessage()
+    public void AFeedOrPictureThatCannotBeHadGivesTheMessage()
     {
         PhoneHost phone = Start(out _);
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+        string feeds = string.Concat(Enumerable.Range(0, 5).Select(i => phone.Do("tap SiteListBox " + i) + phone.Do("back")));
+        WebRequest.DefaultWebProxy = proxy;
+        Assert.Equal(5, Regex.Matches(feeds, "MessageBox] erroTLP").Count);
+        Assert.DoesNotContain("loading", feeds);
         phone.Do("tap SiteListBox 3");
         phone.Do("tap TuanListBox 0");
-        IWebProxy proxy = WebRequest.DefaultWebProxy;
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
         string failed = phone.Do("tap image");
         WebRequest.DefaultWebProxy = proxy;

@@ -43,6 +43,7 @@ namespace TELDETEC
             try
             {
                 String url = XmlUrlProperty(cn, "/TELDETEC;component/xmls/24quancitylist.xml", "url", "city_deals_url", "city_name");
+                if (url == "null") throw new KeyNotFoundException(cn);
                 return url;
             }
             catch (Exception)

@@ -34,6 +34,7 @@ namespace TELDETEC
         {
 
             deal = app.TransDeal;
+            if (deal == null) { NavigationService.GoBack(); return; }
             id = deal.DealID;
             ;
             if (deal != null)
@@ -66,7 +67,7 @@ namespace TELDETEC
             if (deal.DealIsFavorite)
             {    
                 DealTableClass cache = mydb.mydealstable.Single(c => c.DealID == id);
-                cache.DealIsFavorite = false;
+                cache.DealIsFavorite = deal.DealIsFavorite = false;
                 mydb.SubmitChanges();
            
             }
@@ -74,10 +75,13 @@ namespace TELDETEC
             else
             {
                 DealTableClass cache = mydb.mydealstable.Single(c => c.DealID == id);
-                cache.DealIsFavorite = true;
+                cache.DealIsFavorite = deal.DealIsFavorite = true;
                 mydb.SubmitChanges();  
             }
             app.favchange = true;
+            ApplicationBarIconButton myfavbutton = (ApplicationBarIconButton)sender;
+            myfavbutton.IconUri = new Uri(deal.DealIsFavorite ? "/icons/appbar.delete.rest.png" : "/icons/appbar.favs.rest.png", UriKind.RelativeOrAbsolute);
+            myfavbutton.Text = deal.DealIsFavorite ? "取消收藏" : "收藏";
         }
         //sms send url for other
         private void ShareButton_Click(object sender, EventArgs e)

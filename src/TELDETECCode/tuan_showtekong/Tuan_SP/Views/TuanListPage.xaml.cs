@@ -168,7 +168,7 @@ namespace TELDETEC.Views
         #region 下载完成事件处理
         void mylashouWebClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e) //拉手下载完成
         {         
-            XElement filedata = XElement.Load(e.Result);
+            XElement filedata = e.Error == null ? XElement.Load(e.Result) : null;
             if (filedata != null)
             {
 
@@ -207,7 +207,7 @@ namespace TELDETEC.Views
         }
         void meituanWC_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 XElement filedata = XElement.Load(e.Result);
                 var dealdata = from d in filedata.Descendants("data")
@@ -253,7 +253,7 @@ namespace TELDETEC.Views
             }
             else
             {
-                if (e.Result != null)
+                if (e.Error == null && e.Result != null)
                 {
                     XElement filedata = XElement.Load(e.Result);
                     var dealdata = from d in filedata.Descendants("url")
@@ -294,7 +294,7 @@ namespace TELDETEC.Views
         }
         void mytuanbaoWC_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 XElement filedata = XElement.Load(e.Result);
                 var dealsdata = from d in filedata.Descendants("url")
@@ -338,7 +338,7 @@ namespace TELDETEC.Views
         void wowoWC_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
 
-            if (e.Result != null)
+            if (e.Error == null && e.Result != null)
             {
                 XElement filedata = XElement.Load(e.Result);
                 var dealdata = from d in filedata.Descendants("deal")
