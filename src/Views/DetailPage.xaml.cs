@@ -16,7 +16,7 @@ namespace TELDETEC
     public partial class DetailPage : PhoneApplicationPage
     {
         App app = Application.Current as App;
-        DealContext mydb = new DealContext("Data Source=isostore:/TELDETECDeal.sdf");
+        DealContext mydb = new DealContext(DealContext.DBConnectionStr);
         Detailappbar myappbar = new Detailappbar();
 
 

@@ -16,7 +16,7 @@ namespace TELDETEC.Views
     {
         string SiteName;
         string RefreTime;
-        DealContext MyDB = new DealContext("Data Source=isostore:/TELDETECDeal.sdf");
+        DealContext MyDB = new DealContext(DealContext.DBConnectionStr);
         App MyApp = App.Current as App; //新建app类，读取城市名
         GetXmlUrl MyXmlUri = new GetXmlUrl(); //新建XML链接类，读取链接
         DealsObserverCollection MyDealsOC = new DealsObserverCollection();  //新建团购列表类，当前城市列表
