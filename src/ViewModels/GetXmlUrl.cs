@@ -10,33 +10,28 @@ namespace TELDETEC
     {
         public string lashouurl(String cn) //拉手地址
         {
-            String url = "http://open.client.lashou.com/api/detail/city/" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/lashoucities.xml", "city", "id", "name") + "/p/1/r/30";
-            return url;
+            return "http://open.client.lashou.com/api/detail/city/" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/lashoucities.xml", "city", "id", "name") + "/p/1/r/30";
 
         }
 
         public string tuanbao(String cn)
         {
-            String url = "http://p5.groupon.cn/xml/city/cityproduct/?cityid=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/tuanbaocitylist.xml", "city", "cityid", "cityname");
-            return url;
+            return "http://p5.groupon.cn/xml/city/cityproduct/?cityid=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/tuanbaocitylist.xml", "city", "cityid", "cityname");
         }
 
         public string ftuan(String cn)
         {
-            String url = "http://newapi.ftuan.com/api/v2.aspx?city=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/ftuanCity.xml", "city", "enname", "cnname"); ;
-            return url;
+            return "http://newapi.ftuan.com/api/v2.aspx?city=" + XmlUrlProperty(cn, "/TELDETEC;component/xmls/ftuanCity.xml", "city", "enname", "cnname");
         }
         public string meituan(String cn)
         {
-            String url = "http://www.meituan.com/api/v2/"+XmlUrlProperty(cn,"/TELDETEC;component/xmls/meituandivisions.xml","division","id","name")+"/deals";
-            return url;
+            return "http://www.meituan.com/api/v2/"+XmlUrlProperty(cn,"/TELDETEC;component/xmls/meituandivisions.xml","division","id","name")+"/deals";
         }
         
         public string wowotuan(String cn)
         {
 
-            String url = "http://www.55tuan.com/openAPI.do?city="+ XmlUrlProperty(cn, "/TELDETEC;component/xmls/wowotuancity.xml", "division", "id", "name");
-            return url;
+            return "http://www.55tuan.com/openAPI.do?city="+ XmlUrlProperty(cn, "/TELDETEC;component/xmls/wowotuancity.xml", "division", "id", "name");
         }
         public string towforquan(String cn)
         {
@@ -74,7 +69,7 @@ namespace TELDETEC
             {
                 xmlurlp = id.cityxmlurlproperty;
 
-            };
+            }
             return xmlurlp;
 
         }

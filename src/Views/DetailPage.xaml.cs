@@ -36,7 +36,6 @@ namespace TELDETEC
             deal = app.TransDeal;
             if (deal == null) { NavigationService.GoBack(); return; }
             id = deal.DealID;
-            ;
             if (deal != null)
             {
                 if (deal.DealIsFavorite)

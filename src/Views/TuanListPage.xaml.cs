@@ -193,9 +193,7 @@ namespace TELDETEC.Views
                                 };
                 DelDB(SiteName);
                 InsertDB(dealsdata);
-                DateTime savetime=new DateTime();
-                savetime = System.DateTime.Now;
-                MyTimeSaveSet.TimeSaving("拉手", Convert.ToString(savetime));
+                MyTimeSaveSet.TimeSaving("拉手", Convert.ToString(DateTime.Now));
 
                 ShowNews(SiteName);
 
@@ -230,9 +228,7 @@ namespace TELDETEC.Views
                                };
                 DelDB(SiteName);
                 InsertDB(dealdata);
-                DateTime savetime = new DateTime();
-                savetime = System.DateTime.Now;
-                MyTimeSaveSet.TimeSaving("美团", Convert.ToString(savetime));
+                MyTimeSaveSet.TimeSaving("美团", Convert.ToString(DateTime.Now));
                 ShowNews(SiteName);
 
                 
@@ -277,9 +273,7 @@ namespace TELDETEC.Views
                                    };
                     DelDB(SiteName);
                     InsertDB(dealdata);
-                    DateTime savetime = new DateTime();
-                    savetime = System.DateTime.Now;
-                    MyTimeSaveSet.TimeSaving("F团", Convert.ToString(savetime));
+                    MyTimeSaveSet.TimeSaving("F团", Convert.ToString(DateTime.Now));
                     ShowNews(SiteName);
 
 
@@ -320,9 +314,7 @@ namespace TELDETEC.Views
 
                 DelDB(SiteName);
                 InsertDB(dealsdata);
-                DateTime savetime = new DateTime();
-                savetime = System.DateTime.Now;
-                MyTimeSaveSet.TimeSaving("团宝", Convert.ToString(savetime));
+                MyTimeSaveSet.TimeSaving("团宝", Convert.ToString(DateTime.Now));
                 ShowNews(SiteName);
 
 
@@ -363,9 +355,7 @@ namespace TELDETEC.Views
                                };
                 DelDB(SiteName);
                 InsertDB(dealdata);
-                DateTime savetime = new DateTime();
-                savetime = System.DateTime.Now;
-                MyTimeSaveSet.TimeSaving("窝窝团", Convert.ToString(savetime));
+                MyTimeSaveSet.TimeSaving("窝窝团", Convert.ToString(DateTime.Now));
                 ShowNews(SiteName);
 
 
@@ -403,9 +393,7 @@ namespace TELDETEC.Views
                                };
                 DelDB(SiteName);
                 InsertDB(dealdata);
-                DateTime savetime = new DateTime();
-                savetime = System.DateTime.Now;
-                MyTimeSaveSet.TimeSaving("24券", Convert.ToString(savetime));
+                MyTimeSaveSet.TimeSaving("24券", Convert.ToString(DateTime.Now));
                 ShowNews(SiteName);
 
 
