@@ -13,12 +13,12 @@ namespace TELDETEC
                 if (dealtableoc != value)
                 {
                     dealtableoc = value;
-                    this.INotifyPropertyChanged("DealTableOC");
+                    this.NotifyPropertyChanged("DealTableOC");
                 }
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
-        private void INotifyPropertyChanged(string propertyName)
+        private void NotifyPropertyChanged(string propertyName)
         {
             if (null != PropertyChanged)
             {

@@ -127,10 +127,10 @@ namespace TELDETEC.Views
         {
             WebClient myftuanWC = new WebClient();
 
-            Uri testuri = new Uri(MyXmlUri.ftuan(MyApp.CityName));
+            Uri ftuanuri = new Uri(MyXmlUri.ftuan(MyApp.CityName));
 
             myftuanWC.OpenReadCompleted += myftuanWC_OpenReadCompleted;
-            myftuanWC.OpenReadAsync(testuri);
+            myftuanWC.OpenReadAsync(ftuanuri);
        
         }
 
